@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace SimpleJSON
+{
+    /// <summary>
+    /// Static entry point that hands the text to JSONNode.Parse.
+    /// </summary>
+    public static class JSON
+    {
+        public static JSONNode Parse(string aJSON)
+        {
+            return JSONNode.Parse(aJSON);
+        }
+    }
+}
