@@ -162,9 +162,7 @@ public class XtraMenuScript : MonoBehaviour
     {
         yield return GameManager.Instance.lormelinApi.GetData(
             "pix",
-            HandleGetPix, 
-            intendBack: false, 
-            loader: true
+            HandleGetPix
         );
     }
 

@@ -123,7 +123,7 @@ namespace Activities
                             Debug.Log("No video or quiz found for this activity.");
                             break;
                     }
-                }, removeComment: false));
+                }));
         }
         
         /// <summary>

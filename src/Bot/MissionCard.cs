@@ -2,7 +2,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using GameConfig;
 using Lean.Gui;
 
 namespace Bot

@@ -134,8 +134,8 @@ namespace QR
             }
             // The video screen reads its URL from this stored key; loadQuiz is stored as 0 for
             // this video.
-            PlayerPrefs.SetString("lormelin_bellenex_global_videoURL", _url);
-            PlayerPrefs.SetInt("lormelin_bellenex_global_loadQuiz", 0);
+            PlayerPrefs.SetString("lormelin_pxjr_global_videoURL", _url);
+            PlayerPrefs.SetInt("lormelin_pxjr_global_loadQuiz", 0);
             // Saved before the scene load so the next scene finds the values.
             PlayerPrefs.Save();
             GameManager.Instance.LoadScene("VideoScene");

@@ -35,7 +35,7 @@ namespace QR
         {
             // A code saved earlier under tmpCode is verified right away, and the camera is not
             // started.
-            var _tmpCode = PlayerPrefs.GetString("lormelin_bellenex_global_tmpCode");
+            var _tmpCode = PlayerPrefs.GetString("lormelin_pxjr_global_tmpCode");
             if (!string.IsNullOrEmpty(_tmpCode))
             {
                 VerifyQrCode(_tmpCode);
@@ -103,7 +103,7 @@ namespace QR
             Scanned();
             // The stored code is removed whether or not it proves valid, so a retry starts from
             // the camera.
-            PlayerPrefs.DeleteKey("lormelin_bellenex_global_tmpCode");
+            PlayerPrefs.DeleteKey("lormelin_pxjr_global_tmpCode");
             PlayerPrefs.Save();
             // Text without the app's short-link prefix is rejected locally, with no server call.
             if (!qrCode.Contains("https://learning-app.example/short/"))
@@ -139,8 +139,8 @@ namespace QR
             }
             // Grade id and name are stored as strings for the signup scene and saved before it
             // loads.
-            PlayerPrefs.SetString("lormelin_bellenex_global_GradeId", _gradeId);
-            PlayerPrefs.SetString("lormelin_bellenex_global_GradeName", _gradeName);
+            PlayerPrefs.SetString("lormelin_pxjr_global_GradeId", _gradeId);
+            PlayerPrefs.SetString("lormelin_pxjr_global_GradeName", _gradeName);
             PlayerPrefs.Save();
             GameManager.Instance.LoadScene("SignUpScene");
         }

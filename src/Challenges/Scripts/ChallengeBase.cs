@@ -33,12 +33,12 @@ namespace Challenges.Scripts
             // added.
             this.LocalizedContents = new();
         }
-        public string GetTitle(string locale)
+        public string GetTitle(string locale = "")
         {
             return GetLocalizedValue(locale, content => content.Title);
         }
 
-        public string GetDescription(string locale)
+        public string GetDescription(string locale = "")
         {
             return GetLocalizedValue(locale, content => content.Description);
         }

@@ -317,7 +317,7 @@ namespace Challenges.Scripts
                         gameOverButton.GetComponent<LeanButton>().interactable = true;
                         gameOverButton.transform.Find("Cap").GetComponent<Image>().color =
                             new Color(0.03f, 0.58f, 0.96f, 1f);
-                    }, isBase: false, data: data));
+                    }, query: data));
             }
             else
             {

@@ -88,7 +88,7 @@ namespace Challenges.Scripts
                     }
 
                     callback(challenges.ToArray());
-                }, isBase: false);
+                });
         }
     }
 }

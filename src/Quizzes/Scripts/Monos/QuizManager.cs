@@ -1,3 +1,4 @@
+using Challenges.Scripts;
 using Quizzes.Scripts.ScriptableObjects;
 using Quizzes.Scripts.Utilities;
 using SimpleJSON;

@@ -1,0 +1,46 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    // J1: the boot scene's token check and the install sentinel.
+    public class BootTests
+    {
+        [Fact]
+        public void NoStoredTokenEndsInLoginSceneWithAuthCleared()
+        {
+            using var world = new World();
+            PlayerPrefs.SetString("lormelin_pxjr_global_name", "Léa");
+            world.Boot("LoginScene");
+            Assert.False(PlayerPrefs.HasKey("lormelin_pxjr_global_name"));
+        }
+
+        [Fact]
+        public void ValidStoredTokenOpensMainMenu()
+        {
+            using var world = new World();
+            world.Boot("LoginScene");
+            // Log in through the app's own call, then boot again with the stored token.
+            var login = new SimpleJSON.JSONObject { ["email"] = "lea.martin@example.org", ["password"] = "Lea-2024" };
+            GameManager.Instance.lormelinApi.StartCoroutine(LormelinApi.PostSignUpLogin(
+                data => PlayerPrefs.SetString("lormelin_pxjr_global_token", data["token"]), login, true));
+            Engine.Frame();
+            PlayerPrefs.Save();
+            BootScene.Setup();
+            world.Boot("MainMenuScene");
+        }
+
+        [Fact]
+        public void LoginCheckerOnFreshInstallWipesTokenAndWritesSentinel()
+        {
+            using var world = new World(server: false);
+            PlayerPrefs.SetString("lormelin_pxjr_global_token", "stale");
+            world.Boot();
+            new GameObject("Checker").AddComponent<LoginChecker>();
+            Engine.Frame();
+            Assert.False(PlayerPrefs.HasKey("lormelin_pxjr_global_token"));
+            Assert.True(File.Exists(PlayerDataUtility.GetSentinelPath()));
+        }
+    }
+}

@@ -1,0 +1,49 @@
+// Test helper: a fresh world per test — its own data folder, the boot scene, and optionally the API server stand-in.
+using System;
+using System.IO;
+using ServerStandIn;
+using UnityEngine;
+using UnityEngine.Networking;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    public sealed class World : IDisposable
+    {
+        public ApiServer Server { get; }
+        public string DataPath { get; } = Path.Combine(Path.GetTempPath(), "lormelin-test-" + Guid.NewGuid().ToString("N"));
+
+        public World(bool server = true, double tokenLifetime = 3600)
+        {
+            Directory.CreateDirectory(DataPath);
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
+            if (server)
+            {
+                Server = ApiServer.Start(tokenLifetimeSeconds: tokenLifetime);
+                UnityWebRequest.UrlMap = $"https://api.example/={Server.BaseUrl};https://app.example/={Server.BaseUrl}";
+            }
+            else UnityWebRequest.UrlMap = "https://api.example/=http://127.0.0.1:9/;https://app.example/=http://127.0.0.1:9/";
+            BootScene.Setup();
+        }
+
+        /// <summary>Starts the boot scene and runs until the app settles in the named scene.</summary>
+        public void Boot(string untilScene = null)
+        {
+            Engine.Start(BootScene.Name);
+            if (untilScene != null) Assert.True(RunUntilScene(untilScene), "never reached " + untilScene);
+        }
+
+        public static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+
+        public static bool RunUntilScene(string scene, float seconds = 20f) => Engine.RunUntil(() => Scene == scene, seconds);
+
+        public void Dispose()
+        {
+            Engine.Reset();
+            Server?.Dispose();
+            try { Directory.Delete(DataPath, true); } catch (IOException) { }
+        }
+    }
+}
