@@ -174,6 +174,7 @@ public class LormelinApi : MonoBehaviour
                     
                     // Retry the original request
                     yield return GetData(url, callback, true, isToken, showErrors, retryAttempt + 1, skipLoginCheck, query);
+                    yield break;
                 }
                 else
                 {

@@ -228,8 +228,8 @@ public class SignUp : MonoBehaviour
         {
             LocalizationHelper.GetStringAsync("Auth", "auth_password_info", passwordTemplate =>
             {
-                string infoMessage = string.Format(loginTemplate, login) + "\n" +
-                           string.Format(passwordTemplate, password);
+                string infoMessage = string.Format(loginTemplate, login.Value) + "\n" +
+                           string.Format(passwordTemplate, password.Value);
                 infoText.GetComponent<TextMeshProUGUI>().text = infoMessage;
             });
         });

@@ -121,9 +121,8 @@ namespace QR
 
         private IEnumerator GetGradeFromQr(string shortCode)
         {
-            // The signup endpoint is called with the default GetData options, unlike the video
-            // lookup.
-            yield return GameManager.Instance.lormelinApi.GetData("verify_qr_signup/" + shortCode, HandleQrCodeVerification);
+            // Asked before an account exists, so no token is required (as for the cities list).
+            yield return GameManager.Instance.lormelinApi.GetData("verify_qr_signup/" + shortCode, HandleQrCodeVerification, false, false);
         }
 
         private void HandleQrCodeVerification(JSONNode data)

@@ -31,6 +31,8 @@ namespace ServerStandIn
         public int Port { get; }
         public string BaseUrl => "http://127.0.0.1:" + Port + "/";
         public string Version { get; set; }
+        /// <summary>Whether the competition is open (`scratch/isScratch`); starts from the data file.</summary>
+        public int IsScratch { get; set; }
 
         private ApiServer(int port, string dataFile, double tokenLifetimeSeconds)
         {
@@ -39,6 +41,7 @@ namespace ServerStandIn
             _filesDir = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(dataFile)), "files");
             _tokenLifetime = tokenLifetimeSeconds;
             Version = (string)_data["version"] ?? "1.0";
+            IsScratch = Int(_data["isScratch"]);
 
             foreach (JsonObject user in Users)
             {
@@ -145,7 +148,7 @@ namespace ServerStandIn
             switch (method + " " + route)
             {
                 case "GET token/check": Ok(ctx, new JsonObject()); return;
-                case "GET scratch/isScratch": Ok(ctx, new JsonObject { ["is_scratch"] = Int(_data["isScratch"]) }); return;
+                case "GET scratch/isScratch": Ok(ctx, new JsonObject { ["is_scratch"] = IsScratch }); return;
                 case "GET pix": Ok(ctx, new JsonObject { ["pix"] = Int(user["pix"]) }); return;
                 case "GET profile": Profile(ctx, user); return;
                 case "GET activities/new": NewActivities(ctx, user); return;

@@ -163,16 +163,16 @@ namespace UnityEngine
                     return na;
             }
             var type = value.GetType();
-            bool own = type.Assembly != typeof(Object).Assembly && type.IsDefined(typeof(SerializableAttribute), false) &&
-                       type.Namespace?.StartsWith("System") != true;
-            if (type.IsValueType && !(own && !type.IsPrimitive && !type.IsEnum)) return value;
+            bool serializable = type.IsDefined(typeof(SerializableAttribute), false) && type.Namespace?.StartsWith("System") != true;
+            if (type.IsValueType && !(serializable && type.Assembly != typeof(Object).Assembly && !type.IsPrimitive && !type.IsEnum))
+                return value;
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
             {
                 var nl = (IList)Activator.CreateInstance(type);
                 foreach (var item in (IList)value) nl.Add(CopyValue(item, map));
                 return nl;
             }
-            if (own)
+            if (serializable)
             {
                 var copy = NewInstance(type);
                 CopyFields(value, copy, map);

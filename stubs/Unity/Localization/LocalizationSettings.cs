@@ -83,7 +83,7 @@ namespace UnityEngine.Localization.Settings
     public class LocalizationSettings
     {
         private static readonly LocalizationSettings Instance = new LocalizationSettings();
-        private static readonly AsyncOperationHandle<LocalizationSettings> Initialization = new AsyncOperationHandle<LocalizationSettings>();
+        private static AsyncOperationHandle<LocalizationSettings> Initialization;
 
         private LocalizationSettings() { }
 
@@ -112,15 +112,16 @@ namespace UnityEngine.Localization.Settings
             }
         }
 
-        // Initialization loads the string tables; once done it stays done.
+        // Initialization starts on first use and, as in Unity, completes on a later frame; once done it stays done.
         public static AsyncOperationHandle<LocalizationSettings> InitializationOperation
         {
             get
             {
-                if (!Initialization.IsDone)
+                if (Initialization == null)
                 {
+                    var handle = Initialization = new AsyncOperationHandle<LocalizationSettings>();
                     StringDatabase.Load();
-                    Initialization.Complete(Instance, AsyncOperationStatus.Succeeded);
+                    Engine.NextFrame(() => handle.Complete(Instance, AsyncOperationStatus.Succeeded));
                 }
                 return Initialization;
             }
@@ -134,10 +135,11 @@ namespace UnityEngine.Localization.Settings
             return provider;
         }
 
-        // Called by Engine.Reset: back to the starting locale (no event), handlers cleared.
+        // Called by Engine.Reset: back to the starting locale (no event), handlers cleared, initialization to run again.
         internal static void ResetForEngine()
         {
             SelectedLocaleChanged = null;
+            Initialization = null;
             _selectedLocale = AvailableLocales.GetLocale("fr-FR");
         }
     }

@@ -22,6 +22,8 @@ namespace UnityEngine
         private string _loadedPath;
         private DateTime _loadedStamp;
 
+        static WebCamTexture() => Engine.Resetting += () => { _imagePath = null; _imagePathSet = false; };
+
         /// <summary>The image file the camera sees (default: env UNITY_WEBCAM_IMAGE). Read again whenever it changes.</summary>
         public static string ImagePath
         {

@@ -225,7 +225,7 @@ namespace Quizzes.Scripts.Monos
                 int score = _data.questions[_currentQuestionIndex].addScore;
                 UpdateScore(isCorrect ? score : 0);
 
-                scoreText = score > 0 ? "+" + score : "";
+                scoreText = isCorrect && score > 0 ? "+" + score : "";
                 resolutionType = IsFinished ? QuizUIManager.ResolutionScreenType.Finished :
                                                isCorrect ? QuizUIManager.ResolutionScreenType.Correct :
                                                QuizUIManager.ResolutionScreenType.Incorrect;
@@ -405,13 +405,13 @@ namespace Quizzes.Scripts.Monos
                 id,
                 (Data data) =>
                 {
+                    _isRandom = PlayerPrefs.GetInt("lormelin_pxjr_quiz_isRandom") == 1;
                     HandleFetchedData(data);
                     tcs.SetResult(true);
                 });
             // The callback also completes after a load error, so UpdateQuizUI still fires.
             await tcs.Task;
 
-            _isRandom = PlayerPrefs.GetInt("lormelin_pxjr_quiz_isRandom") == 1;
             quizEvents.UpdateQuizUI?.Invoke();
         }
 
@@ -476,7 +476,7 @@ namespace Quizzes.Scripts.Monos
                 // again from the indices.
                 bool isCorrect = responsesNode[key].Value == "true" ? true : responsesNode[key].Value == "false" ? false : IsSelectionCorrect(questionIndex, selectedIndices);
                 _finishedQuestions.Add(questionIndex);
-                _pathQuestions[questionIndex].GetComponent<Image>().color = isCorrect ? Color.green : Color.red;
+                _pathQuestions[_finishedQuestions.Count - 1].GetComponent<Image>().color = isCorrect ? Color.green : Color.red;
             }
         }
 

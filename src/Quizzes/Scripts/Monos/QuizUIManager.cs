@@ -202,7 +202,7 @@ namespace Quizzes.Scripts.Monos
                     uiElements.ResolutionBg.color = quizParameters.IncorrectBgColor;
                     uiElements.ResolutionStateInfoText.text = LocalizationHelper.GetStringSync("Quiz", "quiz_incorrect");
                     uiElements.ResolutionStateInfoDesc.text = LocalizationHelper.GetStringSync("Quiz", "quiz_incorrect_message");
-                    uiElements.FinalScoreText.text = "";
+                    uiElements.FinalScoreText.text = score;
 
                     uiElements.DoneButton.SetActive(false);
                     break;
