@@ -107,7 +107,9 @@ public class ActivitiesVideoTests
         {
             var s = new GameObject("Results").AddComponent<CompetitionResultScript>();
             Transform Row() => Add<TextMeshProUGUI>(Child(s.gameObject, "Row"), "Result").transform.parent;
-            (s.total, s.originality, s.code, s.functionality, s.design, s.difficulty, s.empty) = (Row(), Row(), Row(), Row(), Row(), Row(), Row());
+            (s.total, s.originality, s.code, s.functionality, s.design, s.difficulty) = (Row(), Row(), Row(), Row(), Row(), Row());
+            s.empty = Child(s.gameObject, "Empty").transform;
+            s.empty.gameObject.SetActive(false);
         };
     }
 
