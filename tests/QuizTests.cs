@@ -115,7 +115,7 @@ namespace Tests
             SetField(script, "quizPrefab", Engine.MakePrefab("Quiz", q =>
                 { q.AddComponent<Button>(); Child(q, "Icon").AddComponent<Text>(); Child(q, "Title").AddComponent<Text>(); }));
             list.SetActive(true);
-            Engine.Frame();
+            Engine.Run(0.1f);
             Assert.Equal(4, list.transform.childCount);
             var third = list.transform.GetChild(2);
             Assert.Equal("3", third.Find("Icon").GetComponent<Text>().text);

@@ -182,7 +182,7 @@ namespace Tests
             };
             GameManager.Instance.LoadScene("SignUpScene");
             Assert.True(World.RunUntilScene("SignUpScene"));
-            Engine.Frame();
+            Engine.Run(0.1f);
             return Object.FindAnyObjectByType<SignUp>();
         }
 

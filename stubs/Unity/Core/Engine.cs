@@ -255,7 +255,8 @@ namespace UnityEngine
         {
             foreach (var co in Coroutines.ToList())
             {
-                if (co.Done || co.Waiting is WaitForEndOfFrame != endOfFrame) continue;
+                // A coroutine that yielded during this frame resumes on a later one, as in Unity.
+                if (co.Done || co.Waiting is WaitForEndOfFrame != endOfFrame || (!endOfFrame && co.YieldFrame == Time.frameCount)) continue;
                 if (Ready(co.Waiting)) Advance(co);
             }
             Coroutines.RemoveAll(c => c.Done);
@@ -293,6 +294,7 @@ namespace UnityEngine
                 if (y is WaitForSeconds w) w.Until = Time.time + w.Seconds;
                 if (y is WaitForSecondsRealtime wr) wr.Until = Time.unscaledTime + wr.Seconds;
                 co.Waiting = y;
+                co.YieldFrame = Time.frameCount;
                 break;
             }
         }
@@ -325,6 +327,7 @@ namespace UnityEngine
         internal readonly IEnumerator Root;
         internal readonly Stack<IEnumerator> Stack = new();
         internal object Waiting;
+        internal int YieldFrame;
         internal bool Done;
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { Owner = owner; Root = routine; Stack.Push(routine); }
     }
