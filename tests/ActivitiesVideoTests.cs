@@ -37,12 +37,7 @@ public class ActivitiesVideoTests
             BuildScenes();
             world.Boot("LoginScene");
         }
-        GameManager.Instance.StartCoroutine(LormelinApi.PostSignUpLogin(d =>
-        {
-            PlayerPrefs.SetString(P + "token", d["token"]);
-            PlayerPrefs.SetInt(P + "activeGrade", d["activeGrade"]);
-            PlayerPrefs.SetString(P + "role", d["role"]);
-        }, new JSONObject { ["email"] = email, ["password"] = password }, true));
+        World.LogIn(email, password);
         GameManager.Instance.LoadMainMenu();
         Assert.True(World.RunUntilScene("MainMenuScene"));
         return world;

@@ -22,10 +22,7 @@ namespace Tests
             using var world = new World();
             world.Boot("LoginScene");
             // Log in through the app's own call, then boot again with the stored token.
-            var login = new SimpleJSON.JSONObject { ["email"] = "lea.martin@example.org", ["password"] = "Lea-2024" };
-            GameManager.Instance.lormelinApi.StartCoroutine(LormelinApi.PostSignUpLogin(
-                data => PlayerPrefs.SetString("lormelin_pxjr_global_token", data["token"]), login, true));
-            Engine.Frame();
+            World.LogIn();
             PlayerPrefs.Save();
             BootScene.Setup();
             world.Boot("MainMenuScene");

@@ -21,13 +21,7 @@ public class BotTests
     {
         var world = new World();
         world.Boot("LoginScene");
-        GameManager.Instance.lormelinApi.StartCoroutine(LormelinApi.PostSignUpLogin(d =>
-        {
-            PlayerPrefs.SetString(G + "token", d["token"]);
-            PlayerPrefs.SetString(G + "role", d["role"]);
-            PlayerPrefs.SetInt(G + "activeGrade", d["activeGrade"]);
-        }, new SimpleJSON.JSONObject { ["email"] = email, ["password"] = password }, true));
-        Engine.Frame();
+        World.LogIn(email, password);
         PlayerPrefs.Save();
         Setup();
         world.Boot("MainMenuScene");

@@ -19,14 +19,7 @@ public class ChallengeTests
     {
         var world = new World();
         world.Boot("LoginScene");
-        var login = new SimpleJSON.JSONObject { ["email"] = email, ["password"] = password };
-        GameManager.Instance.lormelinApi.StartCoroutine(LormelinApi.PostSignUpLogin(d =>
-        {
-            PlayerPrefs.SetString("lormelin_pxjr_global_token", d["token"]);
-            PlayerPrefs.SetString("lormelin_pxjr_global_role", d["role"]);
-            PlayerPrefs.SetInt("lormelin_pxjr_global_activeGrade", d["activeGrade"]);
-        }, login, true));
-        Engine.Frame();
+        World.LogIn(email, password);
         PlayerPrefs.Save();
         Setup();
         world.Boot("MainMenuScene");

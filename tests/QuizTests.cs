@@ -83,14 +83,7 @@ namespace Tests
             Engine.SceneBuilders["QuizScene"] = BuildQuizScene;
             Engine.SceneBuilders["LoginScene"] = () => new GameObject("LoginChecker").AddComponent<LoginChecker>();
             world.Boot("LoginScene");
-            var login = new SimpleJSON.JSONObject { ["email"] = "lea.martin@example.org", ["password"] = "Lea-2024" };
-            GameManager.Instance.lormelinApi.StartCoroutine(LormelinApi.PostSignUpLogin(d =>
-            {
-                PlayerPrefs.SetString("lormelin_pxjr_global_token", d["token"]);
-                PlayerPrefs.SetString("lormelin_pxjr_global_role", d["role"]);
-                PlayerPrefs.SetInt("lormelin_pxjr_global_activeGrade", d["activeGrade"]);
-            }, login, true));
-            Engine.Frame();
+            World.LogIn();
             GameManager.Instance.LoadHome();
             Assert.True(World.RunUntilScene("HomeScene", 1));
             return world;

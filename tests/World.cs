@@ -35,6 +35,18 @@ namespace Tests
             if (untilScene != null) Assert.True(RunUntilScene(untilScene), "never reached " + untilScene);
         }
 
+        /// <summary>Logs in through the app's own call and stores the token, role and active grade as Login does.</summary>
+        public static void LogIn(string email = "lea.martin@example.org", string password = "Lea-2024")
+        {
+            GameManager.Instance.lormelinApi.StartCoroutine(LormelinApi.PostSignUpLogin(d =>
+            {
+                PlayerPrefs.SetString("lormelin_pxjr_global_token", d["token"]);
+                PlayerPrefs.SetString("lormelin_pxjr_global_role", d["role"]);
+                PlayerPrefs.SetInt("lormelin_pxjr_global_activeGrade", d["activeGrade"]);
+            }, new SimpleJSON.JSONObject { ["email"] = email, ["password"] = password }, true));
+            Engine.Frame();
+        }
+
         public static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
 
         public static bool RunUntilScene(string scene, float seconds = 20f) => Engine.RunUntil(() => Scene == scene, seconds);
