@@ -19,13 +19,8 @@ namespace Tests
         [Fact]
         public void ValidStoredTokenOpensMainMenu()
         {
-            using var world = new World();
-            world.Boot("LoginScene");
-            // Log in through the app's own call, then boot again with the stored token.
-            World.LogIn();
-            PlayerPrefs.Save();
-            BootScene.Setup();
-            world.Boot("MainMenuScene");
+            // Logs in through the app's own call, then boots again with the stored token.
+            using var world = World.AtMainMenu();
         }
 
         [Fact]

@@ -19,12 +19,7 @@ public class BotTests
     // Logs in through the app's own call, stores what Login stores, boots to the main menu, registers the bot scenes.
     private static World LoggedIn(string email = "lea.martin@example.org", string password = "Lea-2024")
     {
-        var world = new World();
-        world.Boot("LoginScene");
-        World.LogIn(email, password);
-        PlayerPrefs.Save();
-        Setup();
-        world.Boot("MainMenuScene");
+        var world = World.AtMainMenu(email, password);
         Engine.SceneBuilders["PxBotJrScene"] = () => new GameObject("Bot").AddComponent<BotScript>();
         Engine.SceneBuilders["PxBotJrProductionScreen"] = () => new GameObject("Bot").AddComponent<BotProductionsScript>();
         Engine.SceneBuilders[List] = () => ListScene(false);

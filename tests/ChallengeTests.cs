@@ -17,12 +17,7 @@ public class ChallengeTests
     // Logs in through the app's own call, stores what Login stores, boots to the main menu, registers the scenes.
     private static World LoggedIn(string email = "lea.martin@example.org", string password = "Lea-2024")
     {
-        var world = new World();
-        world.Boot("LoginScene");
-        World.LogIn(email, password);
-        PlayerPrefs.Save();
-        Setup();
-        world.Boot("MainMenuScene");
+        var world = World.AtMainMenu(email, password);
         Engine.SceneBuilders["ChallengesScene"] = ListScene;
         Engine.SceneBuilders["ChallengeScene"] = () => InitScene(false);
         Engine.SceneBuilders["ChallengeHeartsScene"] = () => InitScene(true);

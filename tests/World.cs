@@ -47,6 +47,18 @@ namespace Tests
             Engine.Frame();
         }
 
+        /// <summary>Logs in, then boots again with the stored token, as a returning user: the app opens MainMenuScene.</summary>
+        public static World AtMainMenu(string email = "lea.martin@example.org", string password = "Lea-2024")
+        {
+            var world = new World();
+            world.Boot("LoginScene");
+            LogIn(email, password);
+            PlayerPrefs.Save();
+            BootScene.Setup();
+            world.Boot("MainMenuScene");
+            return world;
+        }
+
         public static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
 
         public static bool RunUntilScene(string scene, float seconds = 20f) => Engine.RunUntil(() => Scene == scene, seconds);
