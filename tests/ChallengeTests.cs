@@ -251,19 +251,23 @@ public class ChallengeTests
         Assert.Equal("Score : " + word.Length, Score());
         Assert.True(balloon && balloon.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("WordHideAnimation"));
         Engine.Run(1);
+        Assert.Equal(2, hearts.childCount); // the wrong x cost a heart
         Assert.False(balloon);
         Assert.Equal(5, Words().Append(word).Distinct().Count());
         Assert.Equal(1, holder.GetChild(0).GetComponent<Animator>().GetInteger("WordState"));
 
-        for (int left = 2; left >= 0; left--)
+        // Each wrong letter takes a heart; the last one ends the game and submits the score.
+        for (int left = 1; left >= 0; left--)
         {
-            init.DecreaseHearts();
+            Assert.False(Shown("GameOverModal"));
+            Input.inputString = "1";
+            Engine.Frame();
             Engine.Run(1);
             Assert.Equal(left, hearts.childCount);
         }
         Assert.True(Shown("GameOverModal"));
-        Assert.Equal(($"Ton meilleur score est : {word.Length}", $"Tu as gagné : {word.Length * 2} Pix"),
-            (init.gameOverScore2.text, init.gameOverScore3.text));
+        Assert.Equal(($"Ton score est : {word.Length}", $"Ton meilleur score est : {word.Length}", $"Tu as gagné : {word.Length * 2} Pix"),
+            (init.gameOverScore1.text, init.gameOverScore2.text, init.gameOverScore3.text));
     }
 
     // Stands for the manager's receiving side: SendMessage reaches every script on the object.

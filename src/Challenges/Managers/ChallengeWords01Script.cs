@@ -128,7 +128,7 @@ namespace Challenges.Managers
 			string pressedLetter = pressedLetters[0].ToString();
 			if (!_activeWord.GetComponent<WordScript>().AddLetter(pressedLetter))
 			{
-				AudioManager.Instance.PlaySound("BadSFX");
+				GetComponent<ChallengeInit>().DecreaseHearts();
 				return;
 			}
 
