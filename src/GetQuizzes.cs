@@ -34,9 +34,9 @@ public class GetQuizzes : MonoBehaviour
             quizAdd.transform.Find("Title").GetComponent<Text>().text = quiz.Value["name"];
             quizAdd.GetComponent<Button>().onClick.AddListener(() =>
             {
-                // Only the quiz name is handed to QuizScene, through PlayerPrefs; two quizzes with
-                // the same name cannot be told apart there.
+                // The quiz's name and id are handed to QuizScene through PlayerPrefs; QuizManager loads by the id.
                 PlayerPrefs.SetString(GameUtility.PlayerPrefKeyQuiz + "title", quiz.Value["name"]);
+                PlayerPrefs.SetInt("lormelin_pxjr_global_loadQuiz", quiz.Value["id"].AsInt);
                 PlayerPrefs.Save();
                 SceneManager.LoadScene("QuizScene");
             });

@@ -110,11 +110,13 @@ namespace Tests
             list.SetActive(true);
             Engine.Run(0.1f);
             Assert.Equal(4, list.transform.childCount);
-            var third = list.transform.GetChild(2);
-            Assert.Equal("3", third.Find("Icon").GetComponent<Text>().text);
-            third.GetComponent<Button>().onClick.Invoke();
-            Assert.Equal("Évaluation 1", PlayerPrefs.GetString("lormelin_pxjr_quiz_title"));
-            Assert.True(World.RunUntilScene("QuizScene", 1));
+            PlayerPrefs.SetInt("lormelin_pxjr_global_loadQuiz", 1); // another quiz opened before
+            var second = list.transform.GetChild(1);
+            Assert.Equal("2", second.Find("Icon").GetComponent<Text>().text);
+            second.GetComponent<Button>().onClick.Invoke();
+            Assert.Equal("Programmer un trajet", PlayerPrefs.GetString("lormelin_pxjr_quiz_title"));
+            Assert.True(Engine.RunUntil(() => World.Scene == "QuizScene" && Answers.Length > 0, 5));
+            Assert.Equal("Quelle commande fait avancer le robot ?", Question);
         }
 
         [Fact]
@@ -163,7 +165,9 @@ namespace Tests
             Assert.Equal("Quelle commande fait avancer le robot ?", Question);
             Pick(0);
             Manager.AcceptAnswer();
-            Engine.Run(2.1f);
+            Manager.GoBack(); // resumed later: the final score counts both loads
+            Assert.True(World.RunUntilScene("VideoScene", 1));
+            Open(2);
             Pick(1);
             Pick(2);
             Manager.AcceptAnswer();

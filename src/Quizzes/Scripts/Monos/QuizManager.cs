@@ -477,6 +477,7 @@ namespace Quizzes.Scripts.Monos
                 bool isCorrect = responsesNode[key].Value == "true" ? true : responsesNode[key].Value == "false" ? false : IsSelectionCorrect(questionIndex, selectedIndices);
                 _finishedQuestions.Add(questionIndex);
                 _pathQuestions[_finishedQuestions.Count - 1].GetComponent<Image>().color = isCorrect ? Color.green : Color.red;
+                UpdateScore(isCorrect ? _data.questions[questionIndex].addScore : 0);
             }
         }
 
