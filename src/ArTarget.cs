@@ -65,9 +65,10 @@ public class ArTarget : MonoBehaviour
             PlayerPrefs.SetString("lormelin_pxjr_global_videoURL", "https://app.example/app/videos/example.mp4");
         }
 
-        // Resets the competition video id so the video scene does not treat this as a competition
-        // video.
+        // Resets the competition video id and the quiz id so the video scene does not treat this as a
+        // competition video nor open a stale quiz at its end.
         PlayerPrefs.SetInt("lormelin_pxjr_global_competitionVideoId", 0);
+        PlayerPrefs.SetInt("lormelin_pxjr_global_loadQuiz", 0);
         PlayerPrefs.Save();
 
         _isLoading = false;

@@ -35,6 +35,7 @@ public class HomeScript : MonoBehaviour
         
         UpdateCharacterSprite();
         ActivateBotBtn();
+        ActivateQuitBtn();
         ShowLogOutMoved();
     }
 

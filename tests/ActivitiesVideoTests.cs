@@ -251,6 +251,10 @@ public class ActivitiesVideoTests
     public void ArTargetStoresTheShortLinkOrTheDefaultAndOpensVideo()
     {
         using var world = LogIn();
+        Click(OpenList("Guided").canvas.GetChild(0)); // an activity with a quiz first
+        Assert.True(World.RunUntilScene("QuizScene") && Int("loadQuiz") == 2);
+        GameManager.Instance.LoadMainMenu();
+        Assert.True(World.RunUntilScene("MainMenuScene"));
         var target = new GameObject("Target").AddComponent<ArTarget>();
         ArTarget.TargetId = "ar1";
         target.LoadVideo();
@@ -258,10 +262,8 @@ public class ActivitiesVideoTests
         Assert.True(World.RunUntilScene("VideoScene"));
         Engine.Frame();
         Assert.Equal(V + "ar-planets.mp4", Find<VideoPlayer>().url);
-        Assert.Equal(0, Int("competitionVideoId"));
-        GameManager.Instance.PreviousScene();
-        Engine.Frame();
-        Assert.Equal("MainMenuScene", World.Scene);
+        Assert.Equal((0, 0), (Int("competitionVideoId"), Int("loadQuiz")));
+        Assert.True(World.RunUntilScene("MainMenuScene", 12)); // the end goes back, not to the stale quiz
         // A reply that is not an http(s) link (here an image file) gives the default video.
         UnityWebRequest.UrlMap = $"https://app.example/checkShort/={world.Server.BaseUrl}files/;https://api.example/={world.Server.BaseUrl}";
         ArTarget.TargetId = "activity.png";

@@ -111,6 +111,10 @@ namespace Tests
             Assert.Same(h.Senior, h.Script.character.sprite);
             Assert.False(h.Script.botJrBtn.activeSelf);
             Assert.True(h.Script.logOutMoved.On);
+            Assert.True(h.Script.quitBtn.activeSelf);
+            Application.platform = RuntimePlatform.Android; // no quit button on Android
+            Reload();
+            Assert.False(h.Script.quitBtn.activeSelf);
             h.Script.LoadActivities();
             Until("ActivitiesCategoriesScene");
         }
