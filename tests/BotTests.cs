@@ -33,6 +33,8 @@ public class BotTests
     private static string Text(Transform t, string path) => t.Find(path).GetComponent<TextMeshProUGUI>().text;
     private static void Tap(Component c) => c.GetComponent<LeanButton>().OnClick.Invoke();
     private static T Find<T>() where T : Object => Object.FindAnyObjectByType<T>();
+    private static bool Playing(string sound) =>
+        Challenges.Scripts.AudioManager.Instance.GetComponents<AudioSource>().Any(s => s.clip && s.clip.name == sound && s.isPlaying);
 
     // A tile prefab: Cap with its parts (stars grey until lit) and the name (on the cap for a MissionButton).
     private static GameObject Tile<T>(params string[] parts) where T : Component => Engine.MakePrefab("Tile", b =>
@@ -190,6 +192,7 @@ public class BotTests
         Assert.Equal((12, 12, 8), (game.map.childCount, game.mapElements.childCount, game.controlBg.childCount));
         Assert.Equal((new Vector3(-252, -148, 0), 0f), (game.dragBox.localPosition, game.bot.localEulerAngles.z));
         Assert.True(Play("FF"));
+        Assert.True(Playing("WinSFX"));
         int first = GameManager.Instance.currentMissionTotalTime;
         Assert.InRange(first, 4, 6);
 
@@ -197,10 +200,12 @@ public class BotTests
         game = Game();
         Assert.Equal(270f, game.bot.localEulerAngles.z, 3); // level 2 starts facing right
         game.ToggleTurbo();
+        game.ToggleSound();
         Find<ButtonsAction>().Repeat();
         Find<Repeat>().OnMouseDown();
         Assert.Equal("3", game.repetitionText.text);
         Assert.True(Play("F")); // three cells right, the goal
+        Assert.False(Playing("WinSFX")); // sound off
         Assert.InRange(GameManager.Instance.currentMissionTotalTime, first, first + 2);
 
         game.NextMission(); // the last level: back to the list, which reads the posted time
@@ -216,6 +221,8 @@ public class BotTests
         var game = Game(); // 3x3, start row 2 col 0 facing up, obstacle at cell 4, stopover at cell 2, goal row 2 col 2
         Assert.Equal((9, true), (game.map.childCount, game.dragBox.GetComponent<LeanDrag>().interactable));
         Assert.Equal(new Color(0.5f, 0.8f, 0.4f), game.map.GetComponent<Image>().color); // its own colour
+        var obstacle = game.mapElements.GetChild(4).GetComponent<Image>();
+        Assert.Equal(("obstacle", 1f, 0f), (obstacle.sprite.name, obstacle.color.a, game.mapElements.GetChild(0).GetComponent<Image>().color.a));
         // Each failing path would reach the goal through the stopover but for its fault.
         Assert.False(Play("BFFFRFFRFF")); // steps off the grid first
         Assert.Equal((Vector3.zero, 0f), (game.bot.localPosition, game.bot.localEulerAngles.z));
@@ -255,6 +262,14 @@ public class BotTests
         Engine.Run(0.5f);
         Assert.Equal(0, game.controlActions.childCount);
         Assert.Equal(new[] { "2", "3", "4", "1" }, Enumerable.Range(0, 4).Select(_ => { buttons.Repeat(); return game.repetitionText.text; }));
+        // The ghost shows where the queue, repeated, leaves the robot: L F is one cell left, facing left.
+        var ghost = game.dragBox.Find("Bot(Clone)");
+        (float, float, float) Ghost() => (Mathf.Round(ghost.localPosition.x), Mathf.Round(ghost.localPosition.y), Mathf.Round(ghost.localEulerAngles.z));
+        buttons.Left();
+        buttons.Forward();
+        Assert.Equal(((-160f, 0f, 90f), Vector3.zero), (Ghost(), game.bot.localPosition));
+        buttons.Repeat();
+        Assert.Equal((-160f, -160f, 180f), Ghost());
 
         string Icons() => string.Join(" ", new[] { "Sound", "Ghost", "Turbo" }.Select(n => Img(game.settingsZone, n + "/Cap").sprite.name));
         Assert.Equal("SoundOn GhostOff TurboOff", Icons());

@@ -429,7 +429,7 @@ namespace Bot
                 _thisControlBgList = 0;
                 foreach (var action in _actions)
                 {
-                    AudioManager.Instance.PlaySound("BotSFX");
+                    if (_isSound) AudioManager.Instance.PlaySound("BotSFX");
 
                     // Turbo triples the speed, so a step takes 1/3 s instead of 1 s.
                     float speedFactor = _isTurbo ? 3 * distance : distance;
@@ -572,13 +572,13 @@ namespace Bot
                 // stops so the time stays fixed.
                 GameManager.Instance.currentMissionTotalTime += (int)_levelTimer;
                 LoadingScript.Loading(LocalizationHelper.GetStringSync("Loading", "loading_saving"), this);
-                AudioManager.Instance.PlaySound("WinSFX");
+                if (_isSound) AudioManager.Instance.PlaySound("WinSFX");
                 StartCoroutine(PostMissionData());
             }
             else
             {
                 failurePopup.GetComponent<LeanWindow>().On = true;
-                AudioManager.Instance.PlaySound("LoseSFX");
+                if (_isSound) AudioManager.Instance.PlaySound("LoseSFX");
                 ResetRobot();
             }
 
@@ -631,6 +631,27 @@ namespace Bot
 
         private void MovePhantom()
         {
+            // The ghost stands where the queued actions, repeated, would take the robot from its
+            // start pose, by the same steps as PerformActionsCoroutine, with no animation.
+            var position = Vector3.zero;
+            var angle = StartAngle();
+            for (var j = 0; j < _repeat; j++)
+                foreach (var action in _actions)
+                {
+                    var angleRadian = angle * Mathf.Deg2Rad;
+                    var step = new Vector3(-Mathf.Sin(angleRadian), Mathf.Cos(angleRadian), 0) * (squareSize + spacing);
+                    switch (action)
+                    {
+                        case Action.Forward: position += step; break;
+                        case Action.Backward: position -= step; break;
+                        case Action.Left: angle += 90; break;
+                        case Action.Right: angle -= 90; break;
+                    }
+                }
+
+            var rotation = _phantomObject.transform.localRotation.eulerAngles;
+            _phantomObject.transform.localPosition = position;
+            _phantomObject.transform.localRotation = Quaternion.Euler(rotation.x, rotation.y, angle);
         }
 
         public void AddAction(Action thisAction)
@@ -691,28 +712,32 @@ namespace Bot
         private void ResetRobot()
         {
             bot.localPosition = new Vector3(0, 0, 0);
-            var startDir = GameManager.Instance.currentMissionData.LevelsList[GameManager.Instance.currentMissionLevelIndex].StartDir;
             // x and y rotation are kept; only the z heading is set from the level's start
             // direction.
             var rotation = bot.localRotation.eulerAngles;
+            bot.localRotation = Quaternion.Euler(rotation.x, rotation.y, StartAngle());
+
+            bot.GetComponent<UIAnimationPlayer>().Play();
+        }
+
+        /// <summary>
+        /// The z heading of the level's start direction: 0° is up and 90° is left.
+        /// </summary>
+        private static float StartAngle()
+        {
+            var startDir = GameManager.Instance.currentMissionData.LevelsList[GameManager.Instance.currentMissionLevelIndex].StartDir;
             switch (startDir)
             {
                 case Direction.Left:
-                    bot.localRotation = Quaternion.Euler(rotation.x, rotation.y, 90);
-                    break;
+                    return 90;
                 case Direction.Right:
-                    bot.localRotation = Quaternion.Euler(rotation.x, rotation.y, -90);
-                    break;
+                    return -90;
                 case Direction.Bottom:
-                    bot.localRotation = Quaternion.Euler(rotation.x, rotation.y, 180);
-                    break;
+                    return 180;
                 case Direction.Top:
                 default:
-                    bot.localRotation = Quaternion.Euler(rotation.x, rotation.y, 0);
-                    break;
+                    return 0;
             }
-
-            bot.GetComponent<UIAnimationPlayer>().Play();
         }
 
         private void ResetPhantom()
