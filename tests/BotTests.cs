@@ -33,8 +33,6 @@ public class BotTests
     private static string Text(Transform t, string path) => t.Find(path).GetComponent<TextMeshProUGUI>().text;
     private static void Tap(Component c) => c.GetComponent<LeanButton>().OnClick.Invoke();
     private static T Find<T>() where T : Object => Object.FindAnyObjectByType<T>();
-    private static bool Playing(string sound) =>
-        Challenges.Scripts.AudioManager.Instance.GetComponents<AudioSource>().Any(s => s.clip && s.clip.name == sound && s.isPlaying);
 
     // A tile prefab: Cap with its parts (stars grey until lit) and the name (on the cap for a MissionButton).
     private static GameObject Tile<T>(params string[] parts) where T : Component => Engine.MakePrefab("Tile", b =>
@@ -192,7 +190,7 @@ public class BotTests
         Assert.Equal((12, 12, 8), (game.map.childCount, game.mapElements.childCount, game.controlBg.childCount));
         Assert.Equal((new Vector3(-252, -148, 0), 0f), (game.dragBox.localPosition, game.bot.localEulerAngles.z));
         Assert.True(Play("FF"));
-        Assert.True(Playing("WinSFX"));
+        Assert.True(World.Playing("WinSFX"));
         int first = GameManager.Instance.currentMissionTotalTime;
         Assert.InRange(first, 4, 6);
 
@@ -205,7 +203,7 @@ public class BotTests
         Find<Repeat>().OnMouseDown();
         Assert.Equal("3", game.repetitionText.text);
         Assert.True(Play("F")); // three cells right, the goal
-        Assert.False(Playing("WinSFX")); // sound off
+        Assert.False(World.Playing("WinSFX")); // sound off
         Assert.InRange(GameManager.Instance.currentMissionTotalTime, first, first + 2);
 
         game.NextMission(); // the last level: back to the list, which reads the posted time

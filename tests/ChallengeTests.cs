@@ -114,8 +114,6 @@ public class ChallengeTests
     private static bool Shown(string modal) => Get<LeanWindow>(modal).On;
     private static void Click(Component c) => c.GetComponent<LeanButton>().OnClick.Invoke();
     private static float Active(Component square) => square.transform.Find("Active").GetComponent<Image>().color.a;
-    private static bool Playing(string sound) =>
-        AudioManager.Instance.GetComponents<AudioSource>().Any(s => s.clip && s.clip.name == sound && s.isPlaying);
 
     // Clicks the list's challenge (by index) and waits for its scene to start.
     private static ChallengeInit Launch(int index, string scene)
@@ -191,9 +189,9 @@ public class ChallengeTests
 
         // The countdown sound starts on the tick to 10.
         Assert.True(Engine.RunUntil(() => timer.text == "11", 60, 0.25f));
-        Assert.False(Playing("CountdownSFX"));
+        Assert.False(World.Playing("CountdownSFX"));
         Assert.True(Engine.RunUntil(() => timer.text == "10", 2));
-        Assert.True(Playing("CountdownSFX"));
+        Assert.True(World.Playing("CountdownSFX"));
         var ends = 0;
         Application.logMessageReceived += (m, _, _) => ends += m == "Game Over" ? 1 : 0;
         Assert.True(Engine.RunUntil(() => init.gameOverScore3.gameObject.activeSelf, 15, 0.25f));
@@ -246,7 +244,7 @@ public class ChallengeTests
         {
             Input.inputString = keys[i].ToString();
             Engine.Frame();
-            if (i == 1) Assert.Equal((word.Substring(0, 1), true), (typed.text, Playing("BadSFX")));
+            if (i == 1) Assert.Equal((word.Substring(0, 1), true), (typed.text, World.Playing("BadSFX")));
         }
         Assert.Equal("Score : " + word.Length, Score());
         Assert.True(balloon && balloon.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("WordHideAnimation"));

@@ -63,6 +63,10 @@ namespace Tests
 
         public static bool RunUntilScene(string scene, float seconds = 20f) => Engine.RunUntil(() => Scene == scene, seconds);
 
+        // Whether AudioManager's source for the named sound is playing.
+        public static bool Playing(string sound) => Array.Exists(Challenges.Scripts.AudioManager.Instance.GetComponents<AudioSource>(),
+            s => s.clip && s.clip.name == sound && s.isPlaying);
+
         public void Dispose()
         {
             Engine.Reset();
