@@ -66,9 +66,9 @@ public class ActivitiesQrCodeReader : MonoBehaviour
 
     private void UpdateCameraRendering()
     {
-        // Retries setup every frame until a device appears, since an empty device list leaves the
-        // flag false.
-        if (!_cameraInitialized) SetUpCamera();
+        // Update retries setup every frame until the scan zone has a size and a device appears,
+        // since an empty device list leaves the flag false.
+        if (!_cameraInitialized) return;
         if (_webCamTexture == null)
         {
             Debug.Log("WebCamTexture is not initialized.");
@@ -84,6 +84,12 @@ public class ActivitiesQrCodeReader : MonoBehaviour
         // is drawn at -90.
         int orientation = -_webCamTexture.videoRotationAngle;
         rawImageBg.rectTransform.localEulerAngles = new Vector3(0, 0, orientation);
+    }
+
+    private void OnDestroy()
+    {
+        // Releases the camera when the reader leaves the scene.
+        if (_webCamTexture != null) _webCamTexture.Stop();
     }
 
     public void OnScanButtonClicked()

@@ -125,15 +125,14 @@ public class SignUp : MonoBehaviour
     {
         var schoolDropdown = schools.GetComponent<TMP_Dropdown>();
 
-        // Index 0 is accepted and stores the placeholder id "0", which passes the empty check in
-        // NextPage.
+        // Index 0 is the placeholder: it clears the school, so NextPage asks for one.
         if (schoolDropdown.value >= _schoolIds.Count)
         {
             Debug.Log("School ID doesn't exist for the selected index.");
             return;
         }
 
-        _schoolId = _schoolIds[schoolDropdown.value];
+        _schoolId = schoolDropdown.value == 0 ? null : _schoolIds[schoolDropdown.value];
     }
 
     public void NextPage()

@@ -52,15 +52,19 @@ namespace Tests
         public void SignUpWarnsOnMissingFieldsAndReportsServerRefusal()
         {
             using var world = new World();
-            PlayerPrefs.SetString(P + "GradeId", "1");
+            PlayerPrefs.SetString(P + "GradeId", "9"); // a grade the server does not know
             var s = OpenSignUp(world);
             s.NextPage();
             Assert.Equal("Choisis ta ville.", NotificationText());
             s.cities.GetComponent<TMP_Dropdown>().value = 2; s.UpdateCities();
             s.NextPage();
             Assert.Equal("Choisis ton école.", NotificationText());
-            // Picking the school's placeholder (index 0) passes NextPage with school id "0"...
-            s.UpdateSchools();
+            // A school, then the placeholder (index 0) again: no school is chosen.
+            var schools = s.schools.GetComponent<TMP_Dropdown>();
+            foreach (var pick in new[] { 1, 0 }) { schools.value = pick; s.UpdateSchools(); }
+            s.NextPage();
+            Assert.False(s.nextPage.activeSelf);
+            schools.value = 1; s.UpdateSchools();
             s.NextPage();
             Assert.True(s.nextPage.activeSelf);
             s.SubmitSignUp();
@@ -68,7 +72,7 @@ namespace Tests
             Type(s.fName, "Zoé");
             s.SubmitSignUp();
             Assert.Equal("Saisis ton nom.", NotificationText());
-            // ...which the server refuses: the sign-up error, no credentials stored.
+            // The server refuses the unknown grade: the sign-up error, no credentials stored.
             Type(s.lName, "Petit");
             s.SubmitSignUp();
             Engine.Frame();
@@ -95,6 +99,13 @@ namespace Tests
             Assert.True(World.RunUntilScene("QrScene"));
             Assert.True(World.RunUntilScene("SignUpScene"));
             Assert.Equal(("3", "CE2"), Grade());
+
+            // A stored link of another site: red, then the camera reads the card shown.
+            WebCamTexture.ImagePath = QrPng(world, Link + "cplyon");
+            Engine.DeepLink("https://elsewhere.example/short/ce2lyon");
+            Assert.True(World.RunUntilScene("QrScene"));
+            Assert.True(World.RunUntilScene("SignUpScene", 3));
+            Assert.Equal(("1", "CP"), Grade());
         }
 
         [Fact]
@@ -103,8 +114,11 @@ namespace Tests
             using var world = new World();
             world.Boot("LoginScene");
             Engine.SceneBuilders["QrScene"] = () => QrScene<AndroidCodeReaderSignup>();
-            WebCamTexture.ImagePath = QrPng(world, "https://elsewhere.example/short/ce2lyon");
+            WebCamTexture.ImagePath = SavePng(world, 64, 48, Enumerable.Repeat((byte)255, 64 * 48).ToArray());
             GameManager.Instance.LoadScene("QrScene"); // Login.ToQrScene
+            Engine.Run(0.1f);
+            Assert.Equal(100 * 64f / 48f, GameObject.Find("Feed").GetComponent<RectTransform>().sizeDelta.x, 3); // sized from the first frame
+            WebCamTexture.ImagePath = QrPng(world, "https://elsewhere.example/short/ce2lyon");
             Engine.Run(0.1f);
             Assert.Equal("Ce QR code n'est pas valide.", NotificationText());
             var zone = GameObject.Find("QrZone2").GetComponent<Image>();
@@ -121,8 +135,11 @@ namespace Tests
         {
             using var world = LoggedIn();
             Engine.SceneBuilders["ActivitiesQrScene"] = () => QrScene<AndroidCodeReader>();
-            WebCamTexture.ImagePath = QrPng(world, Link + "vid102");
+            WebCamTexture.ImagePath = SavePng(world, 64, 48, Enumerable.Repeat((byte)255, 64 * 48).ToArray());
             GameManager.Instance.LoadScene("ActivitiesQrScene");
+            Engine.Run(0.1f);
+            Assert.Equal(100 * 64f / 48f, GameObject.Find("Feed").GetComponent<RectTransform>().sizeDelta.x, 3); // sized from the first frame
+            WebCamTexture.ImagePath = QrPng(world, Link + "vid102");
             Assert.True(World.RunUntilScene("VideoScene"));
             Assert.Equal("https://app.example/files/videos/sensors.mp4", PlayerPrefs.GetString(P + "videoURL"));
             Assert.Equal(0, PlayerPrefs.GetInt(P + "loadQuiz", -1));
@@ -145,10 +162,10 @@ namespace Tests
             };
             GameManager.Instance.LoadScene("ActivitiesQrScene"); // XtraMenuScript.LoadAr
             World.RunUntilScene("ActivitiesQrScene");
-            Engine.Frame();
+            Engine.Run(0.1f); // the camera's first frame
             var r = Object.FindAnyObjectByType<ActivitiesQrCodeReader>();
             var text = GameObject.Find("QrText").GetComponent<TextMeshProUGUI>();
-            Assert.IsType<WebCamTexture>(GameObject.Find("Feed").GetComponent<RawImage>().texture);
+            var camera = Assert.IsType<WebCamTexture>(GameObject.Find("Feed").GetComponent<RawImage>().texture);
             Assert.Equal(64f / 48f, r.GetComponent<AspectRatioFitter>().aspectRatio, 3);
             r.OnScanButtonClicked();
             Assert.Equal(("Aucun code QR trouvé.", true), (text.text, GameObject.Find("Output").GetComponent<Image>().enabled));
@@ -159,6 +176,7 @@ namespace Tests
             r.OnScanButtonClicked();
             Assert.True(World.RunUntilScene("VideoScene"));
             Assert.Equal("https://app.example/files/videos/robot-intro.mp4", PlayerPrefs.GetString(P + "videoURL"));
+            Assert.False(camera.isPlaying); // released with the reader
         }
 
         // ---- scenes ----

@@ -31,14 +31,16 @@ namespace QR
 
         private Result _result;
 
-        private void Start()
+        private IEnumerator Start()
         {
             // The camera is started before sizing and rotation, which read its dimensions and
-            // rotation angle.
+            // rotation angle once its first frame has arrived (until then it reports a 16x16
+            // placeholder and no rotation).
             _webCamTexture = new WebCamTexture();
-            if (_webCamTexture == null) return;
+            if (_webCamTexture == null) yield break;
             cameraFeed.texture = _webCamTexture;
             _webCamTexture.Play();
+            yield return new WaitUntil(() => _webCamTexture.width > 16);
             AdjustAspectRatio();
             AdjustCameraOrientation();
         }

@@ -31,20 +31,21 @@ namespace QR
 
         private Result _result;
 
-        private void Start()
+        private IEnumerator Start()
         {
-            // A code saved earlier under tmpCode is verified right away, and the camera is not
-            // started.
+            // A code saved earlier under tmpCode is verified right away. The camera is started
+            // too, so a rejected code can be followed by a scan.
             var _tmpCode = PlayerPrefs.GetString("lormelin_pxjr_global_tmpCode");
             if (!string.IsNullOrEmpty(_tmpCode))
             {
                 VerifyQrCode(_tmpCode);
-                return;
             }
             _webCamTexture = new WebCamTexture();
-            if (_webCamTexture == null) return;
+            if (_webCamTexture == null) yield break;
             cameraFeed.texture = _webCamTexture;
             _webCamTexture.Play();
+            // The camera reports a 16x16 placeholder size and no rotation until its first frame.
+            yield return new WaitUntil(() => _webCamTexture.width > 16);
             AdjustAspectRatio();
             AdjustCameraOrientation();
         }
@@ -184,8 +185,7 @@ namespace QR
         {
             if (_webCamTexture != null)
             {
-                // Stops the camera only if this scene started it; a stored code path leaves it
-                // null.
+                // Stops the camera only if this scene started it.
                 _webCamTexture.Stop();
             }
         }

@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine.WebCamTexture and WebCamDevice: a camera whose frame is the PNG named by UNITY_WEBCAM_IMAGE (or WebCamTexture.ImagePath); no image, no device.
+// As in Unity, a started camera reports a 16x16 placeholder until its first frame arrives, on the next engine frame.
 using System;
 using System.IO;
 
@@ -21,6 +22,7 @@ namespace UnityEngine
         private Color32[] _pixels = new Color32[16 * 16];
         private string _loadedPath;
         private DateTime _loadedStamp;
+        private int _playFrame;
 
         static WebCamTexture() => Engine.Resetting += () => { _imagePath = null; _imagePathSet = false; };
 
@@ -67,7 +69,7 @@ namespace UnityEngine
                 return;
             }
             isPlaying = true;
-            Refresh();
+            _playFrame = Time.frameCount;
         }
 
         public void Pause() => isPlaying = false;
@@ -83,7 +85,7 @@ namespace UnityEngine
         // While playing, the frame is the image file as it is now; a stopped camera keeps its last frame.
         private void Refresh()
         {
-            if (!isPlaying) return;
+            if (!isPlaying || Time.frameCount <= _playFrame) return;
             var path = ImagePath;
             if (string.IsNullOrEmpty(path) || !File.Exists(path)) return;
             var stamp = File.GetLastWriteTimeUtc(path);
