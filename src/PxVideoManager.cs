@@ -103,8 +103,8 @@ public class PxVideoManager : MonoBehaviour,
             }
         }
 
-        // ----- Click or Drag outside the progress bar -----
-        TogglePlayPause();
+        // ----- Click outside the progress bar (a drag outside it does nothing) -----
+        if (!eventData.dragging) TogglePlayPause();
     }
 
     /// <summary>Convenience API: skip programmatically (remembers paused state).</summary>

@@ -214,7 +214,9 @@ public class ActivitiesVideoTests
         Assert.Equal(75, player.frame);
         Engine.Run(0.1f);
         Assert.True(player.isPlaying && !Loading.activeSelf);
-        m.OnDrag(new PointerEventData { position = new Vector2(200, 300) });
+        m.OnDrag(new PointerEventData { position = new Vector2(200, 300), dragging = true }); // dragged off the bar
+        Assert.True(player.isPlaying);
+        m.OnPointerDown(new PointerEventData { position = new Vector2(200, 300) });
         Assert.False(player.isPlaying);
         Assert.Equal(new[] { "0.75 x0.75", "1.5 x1.5", "1 x1" }, Enumerable.Range(0, 3).Select(_ =>
         {

@@ -16,5 +16,6 @@ namespace UnityEngine.EventSystems
     public class PointerEventData
     {
         public Vector2 position;
+        public bool dragging;
     }
 }
