@@ -153,6 +153,24 @@ namespace Tests
         }
 
         [Fact]
+        public void J18_FixedOrderAsksTheFirstQuestionNotAnsweredYet()
+        {
+            using var world = LoggedIn();
+            // Only the second question was answered before, on another device.
+            using (var http = new System.Net.Http.HttpClient())
+            {
+                http.DefaultRequestHeaders.Add("Authorization", "Bearer " + PlayerPrefs.GetString("lormelin_pxjr_global_token"));
+                Assert.True(http.PostAsync(world.Server.BaseUrl + "api/unity/quizzes/submit/1",
+                    new System.Net.Http.StringContent("{\"options\":{\"q_1\":0}}")).Result.IsSuccessStatusCode);
+            }
+            Open(1);
+            Assert.Equal(("Quel sens utilise le robot pour voir ?", "02"), (Question, _number.text));
+            Pick(0);
+            Manager.AcceptAnswer();
+            Assert.Equal("Quiz terminé !", _ui.ResolutionStateInfoText.text);
+        }
+
+        [Fact]
         public void J18_MustBeCorrectRepeatsSeveralAnswersAddUpTimerRunsOut()
         {
             using var world = LoggedIn();

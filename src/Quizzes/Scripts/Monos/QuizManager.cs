@@ -550,11 +550,11 @@ namespace Quizzes.Scripts.Monos
                 return 0;
             }
 
-            // In fixed order the next index equals the number of finished questions.
+            // In fixed order the next question is the first one not answered yet.
             if (!_isRandom)
             {
                 // If _isRandom is false, return the next unanswered question
-                return _finishedQuestions.Count;
+                return Enumerable.Range(0, _data.questions.Length).First(index => !_finishedQuestions.Contains(index));
             }
 
             // Select a random question until we find one that hasn't been answered yet

@@ -219,10 +219,8 @@ namespace Quizzes.Scripts.Monos
                     
                     // A competition needs a final score of at least 2. _proceed makes sure it is
                     // marked done only once per manager.
-                    if (_competitionDone > 0 && quizEvents.currentFinalScore >= 2)
+                    if (_competitionDone > 0 && quizEvents.currentFinalScore >= 2 && !_proceed)
                     {
-                        if (_proceed) return;
-
                         CompetitionUtility.SetCompetitionDone(this, _competitionDone);
                         _proceed = true; 
                     }
