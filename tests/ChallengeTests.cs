@@ -224,6 +224,23 @@ public class ChallengeTests
     }
 
     [Fact]
+    public void ARefusedScoreStillLetsTheStudentLeave()
+    {
+        using var world = LoggedIn();
+        // A challenge the server does not know: the score submission fails. No time: it ends at the start.
+        GameManager.Instance.CurrentChallengeData = new ChallengeBase("gone01", "", "ChallengeScene", "ChallengeClick01Script", false, 0, 1);
+        GameManager.Instance.LoadScene("ChallengeScene");
+        Assert.True(World.RunUntilScene("ChallengeScene"));
+        Engine.Frame();
+        var init = Object.FindAnyObjectByType<ChallengeInit>();
+        Click(init.startButton.transform);
+        Engine.Run(0.1f);
+        Assert.True(Shown("GameOverModal"));
+        Assert.False(init.gameOverLoading.activeSelf || init.gameOverScore2.gameObject.activeSelf);
+        Assert.True(init.gameOverButton.GetComponent<LeanButton>().interactable);
+    }
+
+    [Fact]
     public void HeartsChallengeTypesWordsAndEndsWithTheLastHeart()
     {
         using var world = LoggedIn();

@@ -298,10 +298,14 @@ namespace Challenges.Scripts
                 StartCoroutine(GameManager.Instance.lormelinApi.GetData("challenges/submit/" + key,
                     response =>
                     {
-                        // When the response is null, the loading indicator stays visible and the
-                        // button stays disabled.
-                        if (response == null)
+                        // A failed submission shows no best score or Pix, but the player can still
+                        // leave.
+                        if (response == null || response.HasKey("error"))
                         {
+                            gameOverLoading.SetActive(false);
+                            gameOverButton.GetComponent<LeanButton>().interactable = true;
+                            gameOverButton.transform.Find("Cap").GetComponent<Image>().color =
+                                new Color(0.03f, 0.58f, 0.96f, 1f);
                             return;
                         }
 
@@ -317,7 +321,7 @@ namespace Challenges.Scripts
                         gameOverButton.GetComponent<LeanButton>().interactable = true;
                         gameOverButton.transform.Find("Cap").GetComponent<Image>().color =
                             new Color(0.03f, 0.58f, 0.96f, 1f);
-                    }, query: data));
+                    }, showErrors: false, query: data));
             }
             else
             {
