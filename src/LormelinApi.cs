@@ -67,7 +67,7 @@ public class LormelinApi : MonoBehaviour
         return "student";
     }
 
-    // Coroutine to make a GET request to an external URL and return the response as a string.
+    // Coroutine to make a GET request to an external URL and return the response as a string (null on failure).
     public static IEnumerator GetExternalData(string url, Action<string> callback)
     {
         using (UnityWebRequest request = UnityWebRequest.Get(url))
@@ -82,6 +82,7 @@ public class LormelinApi : MonoBehaviour
             else
             {
                 Debug.Log(request.error);
+                callback(null);
             }
         }
     }
@@ -254,7 +255,7 @@ public class LormelinApi : MonoBehaviour
         }
 
         // Create a POST request with the given URL and data.
-        UnityWebRequest webRequest = new UnityWebRequest(URL + url, "POST");
+        using UnityWebRequest webRequest = new UnityWebRequest(URL + url, "POST");
         byte[] bodyRaw = Encoding.UTF8.GetBytes(data.ToString());
         webRequest.uploadHandler = new UploadHandlerRaw(bodyRaw);
         webRequest.downloadHandler = new DownloadHandlerBuffer();
@@ -298,6 +299,7 @@ public class LormelinApi : MonoBehaviour
                     else
                     {
                         callback(false);
+                        yield break;
                     }
                 }
             }
@@ -369,7 +371,7 @@ public class LormelinApi : MonoBehaviour
             PlayerPrefs.SetString("lormelin_pxjr_global_token", tokenNode);
             PlayerPrefs.Save();
             refreshSuccess = true;
-        }, jsonObject);
+        }, jsonObject, true);
 
         _isRefreshing = false;
 
@@ -406,7 +408,7 @@ public class LormelinApi : MonoBehaviour
         {
             url = "token";
         }
-        UnityWebRequest webRequest = new UnityWebRequest(URL + url, "POST");
+        using UnityWebRequest webRequest = new UnityWebRequest(URL + url, "POST");
         byte[] bodyRaw = Encoding.UTF8.GetBytes(data.ToString());
         webRequest.uploadHandler = new UploadHandlerRaw(bodyRaw);
         webRequest.downloadHandler = new DownloadHandlerBuffer();

@@ -172,6 +172,7 @@ public class XtraMenuScript : MonoBehaviour
         if (data.HasKey("error"))
         {
             Notification.Show("Impossible de récupérer les Pix. Veuillez réessayer plus tard.", NotificationType.Error);
+            LoadingScript.StopLoading();
             return;
         }
         var pix = data["pix"].AsInt;

@@ -689,8 +689,8 @@ namespace Bot
         }
 
         /// <summary>
-        /// Measured in local units from the start cell. One cell is taken as 160, so the goal two
-        /// columns right and one row up is (320, 160).
+        /// Measured in local units from the start cell. One cell is squareSize + spacing (160 by
+        /// default), so the goal two columns right and one row up is (320, 160).
         /// </summary>
         private bool IsSuccess()
         {
@@ -701,10 +701,10 @@ namespace Bot
             var localPos = bot.localPosition;
 
             // Compare against target using row/col coordinates directly in local space
-            // target local pos: x = colDiff * 160, y = rowDiff * -160
+            // target local pos: x = colDiff * step, y = rowDiff * -step
             var tolerance = 50f; // pixels tolerance
-            var targetX = colDiff * 160;
-            var targetY = rowDiff * -160;
+            var targetX = colDiff * (squareSize + spacing);
+            var targetY = rowDiff * -(squareSize + spacing);
             return Mathf.Abs(localPos.x - targetX) <= tolerance &&
                    Mathf.Abs(localPos.y - targetY) <= tolerance;
         }

@@ -38,9 +38,12 @@ public class MissionsListScript : MonoBehaviour
             "discover" => LocalizationHelper.GetStringSync("Activities", "activity_type_discovery"),
             _ => "",
         };
-        // An unknown type sends the player home, but the rest of Start still runs after that call.
+        // An unknown type sends the player home and asks for no missions.
         if (titleStr == "")
+        {
             GameManager.Instance.LoadHome();
+            return;
+        }
         title.GetComponent<TextMeshProUGUI>().text = titleStr;
 
         StartCoroutine(GetMissionsList());
