@@ -103,6 +103,7 @@ public class SignUp : MonoBehaviour
         if (cityDropdown.value >= _cityIds.Count || cityDropdown.value == 0)
         {
             schools.GetComponent<TMP_Dropdown>().interactable = false;
+            _cityId = null;
             Debug.Log("City ID doesn't exist for the selected index.");
             return;
         }

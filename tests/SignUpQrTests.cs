@@ -56,11 +56,17 @@ namespace Tests
             var s = OpenSignUp(world);
             s.NextPage();
             Assert.Equal("Choisis ta ville.", NotificationText());
-            s.cities.GetComponent<TMP_Dropdown>().value = 2; s.UpdateCities();
+            TMP_Dropdown cities = s.cities.GetComponent<TMP_Dropdown>(), schools = s.schools.GetComponent<TMP_Dropdown>();
+            // A city and a school, then the city's placeholder (index 0): no city is chosen.
+            cities.value = 2; s.UpdateCities();
+            schools.value = 1; s.UpdateSchools();
+            cities.value = 0; s.UpdateCities();
+            s.NextPage();
+            Assert.False(s.nextPage.activeSelf);
+            cities.value = 2; s.UpdateCities();
             s.NextPage();
             Assert.Equal("Choisis ton école.", NotificationText());
-            // A school, then the placeholder (index 0) again: no school is chosen.
-            var schools = s.schools.GetComponent<TMP_Dropdown>();
+            // A school, then its placeholder again: no school is chosen.
             foreach (var pick in new[] { 1, 0 }) { schools.value = pick; s.UpdateSchools(); }
             s.NextPage();
             Assert.False(s.nextPage.activeSelf);
