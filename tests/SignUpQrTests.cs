@@ -120,10 +120,10 @@ namespace Tests
             using var world = new World();
             world.Boot("LoginScene");
             Engine.SceneBuilders["QrScene"] = () => QrScene<AndroidCodeReaderSignup>();
-            WebCamTexture.ImagePath = SavePng(world, 64, 48, Enumerable.Repeat((byte)255, 64 * 48).ToArray());
+            WebCamTexture.ImagePath = WhitePng(world);
             GameManager.Instance.LoadScene("QrScene"); // Login.ToQrScene
             Engine.Run(0.1f);
-            Assert.Equal(100 * 64f / 48f, GameObject.Find("Feed").GetComponent<RectTransform>().sizeDelta.x, 3); // sized from the first frame
+            AssertFeedSizedFromTheFirstFrame();
             WebCamTexture.ImagePath = QrPng(world, "https://elsewhere.example/short/ce2lyon");
             Engine.Run(0.1f);
             Assert.Equal("Ce QR code n'est pas valide.", NotificationText());
@@ -141,10 +141,10 @@ namespace Tests
         {
             using var world = LoggedIn();
             Engine.SceneBuilders["ActivitiesQrScene"] = () => QrScene<AndroidCodeReader>();
-            WebCamTexture.ImagePath = SavePng(world, 64, 48, Enumerable.Repeat((byte)255, 64 * 48).ToArray());
+            WebCamTexture.ImagePath = WhitePng(world);
             GameManager.Instance.LoadScene("ActivitiesQrScene");
             Engine.Run(0.1f);
-            Assert.Equal(100 * 64f / 48f, GameObject.Find("Feed").GetComponent<RectTransform>().sizeDelta.x, 3); // sized from the first frame
+            AssertFeedSizedFromTheFirstFrame();
             WebCamTexture.ImagePath = QrPng(world, Link + "vid102");
             Assert.True(World.RunUntilScene("VideoScene"));
             Assert.Equal("https://app.example/files/videos/sensors.mp4", PlayerPrefs.GetString(P + "videoURL"));
@@ -155,7 +155,7 @@ namespace Tests
         public void ActivitiesScanReportsNoCodeWrongPrefixOrOpensVideo()
         {
             using var world = LoggedIn();
-            WebCamTexture.ImagePath = SavePng(world, 64, 48, Enumerable.Repeat((byte)255, 64 * 48).ToArray());
+            WebCamTexture.ImagePath = WhitePng(world);
             Engine.SceneBuilders["ActivitiesQrScene"] = () =>
             {
                 var root = new GameObject("QrReader");
@@ -259,6 +259,12 @@ namespace Tests
             var qr = new BarcodeWriterPixelData { Format = BarcodeFormat.QR_CODE, Options = new EncodingOptions { Width = 160, Height = 160 } }.Write(text);
             return SavePng(world, qr.Width, qr.Height, qr.Pixels.Where((_, i) => i % 4 == 0).ToArray());
         }
+
+        // A blank 64x48 camera frame; the reader's feed, in its 100-high parent, is then 133.3 wide.
+        private static string WhitePng(World world) => SavePng(world, 64, 48, Enumerable.Repeat((byte)255, 64 * 48).ToArray());
+
+        private static void AssertFeedSizedFromTheFirstFrame() =>
+            Assert.Equal(100 * 64f / 48f, GameObject.Find("Feed").GetComponent<RectTransform>().sizeDelta.x, 3);
 
         private static string SavePng(World world, int w, int h, byte[] grey)
         {
